@@ -1,0 +1,26 @@
+using System.Text.Json.Serialization;
+
+namespace InventoryService.Models;
+
+/// <summary>
+/// Match event carried as JSON; property names follow System.Text.Json defaults unless the
+/// serializer options say otherwise.
+/// </summary>
+public sealed class InventoryMatchNotification
+{
+    public string EventType { get; set; } = string.Empty;
+    public string ClientId { get; set; } = string.Empty;
+    public long UploadId { get; set; }
+    public string EstimateFile { get; set; } = string.Empty;
+    public string Vin { get; set; } = string.Empty;
+    public int MatchedPartsCount { get; set; }
+    public DateTimeOffset CreatedAt { get; set; }
+    public DateTimeOffset UpdatedAt { get; set; }
+
+    /// <summary>
+    /// Set locally on creation and left out of JSON, so it records arrival time, not the sender's
+    /// time.
+    /// </summary>
+    [JsonIgnore]
+    public DateTimeOffset ReceivedAt { get; set; } = DateTimeOffset.UtcNow;
+}
