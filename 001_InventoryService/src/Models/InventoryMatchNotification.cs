@@ -18,9 +18,8 @@ public sealed class InventoryMatchNotification
     public DateTimeOffset UpdatedAt { get; set; }
 
     /// <summary>
-    /// Set locally on creation and left out of JSON, so it records arrival time, not the sender's
-    /// time.
+    /// Set locally when the store adds the item, so it records arrival time, not the sender's time;
+    /// it is saved in the store's file, which orders and trims by it.
     /// </summary>
-    [JsonIgnore]
     public DateTimeOffset ReceivedAt { get; set; } = DateTimeOffset.UtcNow;
 }
