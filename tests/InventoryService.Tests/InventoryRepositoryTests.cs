@@ -17,7 +17,9 @@ public sealed class InventoryRepositoryTests
         var result = new EmsInventoryResult { EstimateFile = "EST1", IsMatchFound = true, IsSuccess = true };
         result.Parts.Add(new EmsInventoryResultPart { PartsNumber = "AB-1", Price = 10 });
         result.Parts.Add(new EmsInventoryResultPart { PartsNumber = "AB-2" });
-        context.EmsInventoryResults.Add(result);
+        // A processed estimate with no match counts toward neither total.
+        var noMatch = new EmsInventoryResult { EstimateFile = "EST2", IsSuccess = true };
+        context.EmsInventoryResults.AddRange(result, noMatch);
         await context.SaveChangesAsync();
         try
         {
@@ -26,7 +28,7 @@ public sealed class InventoryRepositoryTests
         }
         finally
         {
-            context.EmsInventoryResults.Remove(result);
+            context.EmsInventoryResults.RemoveRange(result, noMatch);
             await context.SaveChangesAsync();
         }
     }

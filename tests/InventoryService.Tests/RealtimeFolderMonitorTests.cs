@@ -5,8 +5,10 @@ namespace InventoryService.Tests;
 
 public sealed class RealtimeFolderMonitorTests
 {
-    [Fact]
-    public async Task CompleteSet_RaisesTheLinPath()
+    [Theory]
+    [InlineData("EST1.lin")]
+    [InlineData("EST1-2.lin")]
+    public async Task CompleteSet_RaisesTheLinPath(string linName)
     {
         var folder = Directory.CreateTempSubdirectory().FullName;
         try
@@ -19,15 +21,15 @@ public sealed class RealtimeFolderMonitorTests
                 return Task.CompletedTask;
             };
 
-            // The suffixed EST1A.veh belongs to the set of EST1.env.
-            foreach (var name in new[] { "EST1.env", "EST1.lin", "EST1A.veh", "EST1.ad1" })
+            // The suffixed EST1A.veh, and EST1-2.lin, belong to the set of EST1.env.
+            foreach (var name in new[] { "EST1.env", linName, "EST1A.veh", "EST1.ad1" })
             {
                 File.WriteAllText(Path.Combine(folder, name), "data");
             }
 
             var linFile = await ready.Task.WaitAsync(TimeSpan.FromSeconds(30));
 
-            Assert.Equal(Path.Combine(folder, "EST1.lin"), linFile);
+            Assert.Equal(Path.Combine(folder, linName), linFile);
         }
         finally
         {

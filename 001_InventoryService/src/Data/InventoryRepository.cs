@@ -19,10 +19,10 @@ namespace InventoryService.Data
         public async Task<int> GetTotalFilesWithMatchesAsync()
         {
             // A fresh context per call is disposed when the method returns, so no tracked state is
-            // shared between calls. The count runs in SQLite, not in memory. It counts every
-            // result row, so empty matches are included.
+            // shared between calls. The count runs in SQLite, not in memory. It counts only the
+            // result rows that found a match.
             using var context = new InventoryContext();
-            return await context.EmsInventoryResults.CountAsync();
+            return await context.EmsInventoryResults.CountAsync(r => r.IsMatchFound);
         }
 
         /// <summary>

@@ -94,14 +94,13 @@ public sealed class InventoryNotificationStore
 
     private void WriteItemsUnsafe(List<InventoryMatchNotification> items)
     {
-        // The full JSON is written to a side file first, so the main file is only replaced by a
-        // complete copy.
+        // The full JSON is written to a side file first, then moved over the main file in one
+        // step, so the main file is only replaced by a complete copy.
         var tempPath = _filePath + ".tmp";
         var json = JsonSerializer.Serialize(items, JsonOptions);
 
         File.WriteAllText(tempPath, json);
-        File.Copy(tempPath, _filePath, overwrite: true);
-        File.Delete(tempPath);
+        File.Move(tempPath, _filePath, overwrite: true);
     }
 
     /// <summary>

@@ -135,11 +135,11 @@ public class RealtimeFolderMonitor : IDisposable
         var envFile = Directory.GetFiles(folder, $"{filename}.env").FirstOrDefault()
                    ?? Directory.GetFiles(folder, $"{filename}.ENV").FirstOrDefault();
 
-        var linFile = Directory.GetFiles(folder, $"{filename}.lin").FirstOrDefault()
-                   ?? Directory.GetFiles(folder, $"{filename}.LIN").FirstOrDefault();
-
-        // .veh and .ad1 take a wildcard so suffixed names match; if several match, the first
+        // .lin, .veh and .ad1 take a wildcard so suffixed names match; if several match, the first
         // returned is used.
+        var linFile = Directory.GetFiles(folder, $"{filename}*.lin").FirstOrDefault()
+                   ?? Directory.GetFiles(folder, $"{filename}*.LIN").FirstOrDefault();
+
         var vehFile = Directory.GetFiles(folder, $"{filename}*.VEH").FirstOrDefault()
                    ?? Directory.GetFiles(folder, $"{filename}*.veh").FirstOrDefault();
 
