@@ -18,7 +18,7 @@ public class PartsSummaryItem
 
 public partial class InventoryResultDetailWindow : System.Windows.Window
 {
-    private readonly long _resultId;
+    private readonly long _uploadId;
     private EmsPartsMatchDto? _dto;
     private string _vin = "";
     private string _fileName = "";
@@ -32,7 +32,7 @@ public partial class InventoryResultDetailWindow : System.Windows.Window
     {
         InitializeComponent();
         WindowStateManager.Attach(this);
-        _resultId = uploadId;
+        _uploadId = uploadId;
         LoadDetails();
     }
 
@@ -49,7 +49,7 @@ public partial class InventoryResultDetailWindow : System.Windows.Window
             // box.
             var cloudService = new CloudSyncService(((App)System.Windows.Application.Current).Configuration
                 ?? throw new InvalidOperationException("Application configuration is not available."));
-            var detail = await cloudService.GetInventoryResultDetailAsync(_resultId);
+            var detail = await cloudService.GetInventoryResultDetailAsync(_uploadId);
             if (detail == null) return;
 
             LoadDetailsFromPayload(detail.EstimateFile, detail.Vin, detail.Year, detail.Make, detail.Model,

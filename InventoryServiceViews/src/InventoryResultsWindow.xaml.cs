@@ -38,8 +38,8 @@ public partial class InventoryResultsWindow : Window
     {
         if (this.ResultsListView.SelectedItem != null)
         {
-            // The upload id is passed as the result id used to fetch detail; the loadFromPortal
-            // flag is not read by the detail window.
+            // The row's upload id is what the detail window fetches by; the loadFromPortal flag
+            // is not read by the detail window.
             var detailScreen = new InventoryResultDetailWindow(((InventoryResultRow)this.ResultsListView.SelectedItem).Id, loadFromPortal: true);
             detailScreen.Owner = this;
             detailScreen.ShowDialog();

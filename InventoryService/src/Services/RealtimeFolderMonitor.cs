@@ -64,11 +64,11 @@ public class RealtimeFolderMonitor : IDisposable
         var folderPath = Path.GetDirectoryName(e.FullPath) ?? "";
         var nameWithoutExt = Path.GetFileNameWithoutExtension(e.Name);
         
-        string? basePath = null;
+        string? baseName = null;
         
         if (ext == ".env")
         {
-            basePath = nameWithoutExt;
+            baseName = nameWithoutExt;
         }
         else
         {
@@ -76,7 +76,7 @@ public class RealtimeFolderMonitor : IDisposable
             {
                 // A .lin, .veh or .ad1 name may carry a suffix after the .env base, so the longest
                 // matching .env name wins. With A.env and AB.env present, AB1.veh maps to AB.
-                basePath = Directory.GetFiles(folderPath, "*.env")
+                baseName = Directory.GetFiles(folderPath, "*.env")
                     .Select(f => Path.GetFileNameWithoutExtension(f))
                     .Where(envName => nameWithoutExt.StartsWith(envName, StringComparison.OrdinalIgnoreCase))
                     .OrderByDescending(envName => envName.Length)
@@ -87,13 +87,13 @@ public class RealtimeFolderMonitor : IDisposable
                 AppLogger.Error($"Error scanning for .ENV files in {folderPath}", ex);
             }
             
-            if (basePath == null)
+            if (baseName == null)
             {
                 // A .lin with no .env yet still opens a set under its own name so the wait can
                 // begin; a lone .veh or .ad1 is dropped.
                 if (ext == ".lin")
                 {
-                    basePath = nameWithoutExt;
+                    baseName = nameWithoutExt;
                 }
                 else
                 {
@@ -102,7 +102,7 @@ public class RealtimeFolderMonitor : IDisposable
             }
         }
 
-        var key = Path.Combine(folderPath, basePath);
+        var key = Path.Combine(folderPath, baseName);
         _pendingFiles.AddOrUpdate(key, DateTime.UtcNow, (_, _) => DateTime.UtcNow);
     }
 
