@@ -16,7 +16,7 @@ public class PartsSummaryItem
     public int Qty { get; set; }
 }
 
-public partial class InventoryResultDetailWindow : System.Windows.Window
+public partial class InventoryResultDetailWindow : Window
 {
     private readonly long _uploadId;
     private EmsPartsMatchDto? _dto;
@@ -47,7 +47,7 @@ public partial class InventoryResultDetailWindow : System.Windows.Window
         {
             // Throws when the app has no configuration, which the catch below turns into a message
             // box.
-            var cloudService = new CloudSyncService(((App)System.Windows.Application.Current).Configuration
+            var cloudService = new CloudSyncService(((App)Application.Current).Configuration
                 ?? throw new InvalidOperationException("Application configuration is not available."));
             var detail = await cloudService.GetInventoryResultDetailAsync(_uploadId);
             if (detail == null) return;
@@ -84,8 +84,7 @@ public partial class InventoryResultDetailWindow : System.Windows.Window
         _lineDescriptions.Clear();
         if (!string.IsNullOrWhiteSpace(uploadPayload))
         {
-            var payloadOptions = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
-            var payloadDto = JsonSerializer.Deserialize<EmsVehicleDto>(uploadPayload, payloadOptions);
+            var payloadDto = JsonSerializer.Deserialize<EmsVehicleDto>(uploadPayload, options);
             if (payloadDto?.PartsItemList != null)
             {
                 // Use EmsPartsMatchDto's PnMapping to resolve line_number → pn_id
@@ -183,7 +182,7 @@ public partial class InventoryResultDetailWindow : System.Windows.Window
         PartsListView.ItemsSource = _summaryItems;
     }
 
-    private void PartsListView_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+    private void PartsListView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
     {
         // Double-click applies to the selected row.
         if (PartsListView.SelectedItem is not PartsSummaryItem item) return;
@@ -223,10 +222,9 @@ public partial class InventoryResultDetailWindow : System.Windows.Window
                         _dto.InventoryWithPicture.TryGetValue(item.LineNumber.ToString(), out var pictureIds))
                         hasPhoto = mr.InventoryId.HasValue && pictureIds.Contains(mr.InventoryId.Value);
 
-                    string desc = "";
                     // The line's payload description overrides the row's own PartsNames, which are
                     // used only when the line has no description.
-                    _lineDescriptions.TryGetValue(item.LineNumber, out desc);
+                    _lineDescriptions.TryGetValue(item.LineNumber, out var desc);
 
                     matchDetails.Add(new MatchDetailItem
                     {
@@ -280,8 +278,7 @@ public partial class InventoryResultDetailWindow : System.Windows.Window
                         _dto.InventoryWithPicture.TryGetValue(item.LineNumber.ToString(), out var pictureIds))
                         hasPhoto = vp.InventoryId.HasValue && pictureIds.Contains(vp.InventoryId.Value);
 
-                    string desc = "";
-                    _lineDescriptions.TryGetValue(item.LineNumber, out desc);
+                    _lineDescriptions.TryGetValue(item.LineNumber, out var desc);
 
                     matchDetails.Add(new MatchDetailItem
                     {

@@ -111,6 +111,6 @@ public class EmsInventoryResultPart
     [Column("source")]
     public string? Source { get; set; }
 
-    [System.ComponentModel.DataAnnotations.Schema.ForeignKey("EmsInventoryResultId")]
+    [ForeignKey("EmsInventoryResultId")]
     public virtual EmsInventoryResult EmsInventoryResult { get; set; } = null!;
 }
